@@ -60,7 +60,12 @@ namespace rallarix.Tests
             return value;
         }
 
-        static string Find(string name) => Wait(() => Run("xdotool", $"search --onlyvisible --name \"{name}\"").Split('\n')[0], id => id != "");
+        static string Find(string name)
+        {
+            string id = Wait(() => Run("xdotool", $"search --onlyvisible --name \"{name}\"").Split('\n')[0], v => v != "");
+            Assert.NotEqual("", id);
+            return id;
+        }
 
         string Start(string path)
         {
@@ -78,11 +83,12 @@ namespace rallarix.Tests
             Thread.Sleep(300);
         }
 
-        static string Title(string w, string expected) => Wait(() => Run("xdotool", "getwindowname " + w), v => v == expected);
+        static void Title(string w, string expected) => Assert.Equal(expected, Wait(() => Run("xdotool", "getwindowname " + w), v => v == expected));
 
         static string Shown(string path) => Path.GetFileName(path) + "             (400x400)";
 
-        static string Pixel(string w, int x, int y, string expected) => Wait(() => Run("import", $"-window {w} -crop 1x1+{x}+{y} -depth 8 txt:-").Split('(', ')')[1], v => v == expected);
+        // import waits for a click, with the screen grabbed, when the window is gone; timeout ends it.
+        static void Pixel(string w, int x, int y, string expected) => Assert.Equal(expected, Wait(() => Run("timeout", $"5 import -window {w} -crop 1x1+{x}+{y} -depth 8 txt:-").Split('(', ')')[1], v => v == expected));
 
         [Fact]
         public void NoFileShowsUsageAndExits()
@@ -96,9 +102,9 @@ namespace rallarix.Tests
         public void OpensPictureFittedCentredAndTitled()
         {
             string w = Start(Tga("a.tga", 1600, 400, 255, 0, 0));
-            Assert.Equal("a.tga             (1600x400)", Title(w, "a.tga             (1600x400)"));
-            Assert.Equal("255,0,0", Pixel(w, 400, 300, "255,0,0"));
-            Assert.Equal(Grey, Pixel(w, 400, 100, Grey));
+            Title(w, "a.tga             (1600x400)");
+            Pixel(w, 400, 300, "255,0,0");
+            Pixel(w, 400, 100, Grey);
         }
 
         [Fact]
@@ -107,13 +113,13 @@ namespace rallarix.Tests
             string[] files = Three();
             string w = Start(files[0]);
             Hold("keydown Right", "keyup Right");
-            Assert.Equal(Shown(files[1]), Title(w, Shown(files[1])));
+            Title(w, Shown(files[1]));
             Hold($"mousemove --window {w} 600 300 mousedown 1", "mouseup 1");
-            Assert.Equal(Shown(files[2]), Title(w, Shown(files[2])));
-            Assert.Equal(colours[files[2]], Pixel(w, 400, 300, colours[files[2]]));
-            Assert.Equal(Grey, Pixel(w, 50, 300, Grey));
+            Title(w, Shown(files[2]));
+            Pixel(w, 400, 300, colours[files[2]]);
+            Pixel(w, 50, 300, Grey);
             Run("xdotool", "click 5");
-            Assert.Equal(Shown(files[0]), Title(w, Shown(files[0])));
+            Title(w, Shown(files[0]));
         }
 
         [Fact]
@@ -122,11 +128,11 @@ namespace rallarix.Tests
             string[] files = Three();
             string w = Start(files[0]);
             Hold("keydown Left", "keyup Left");
-            Assert.Equal(Shown(files[2]), Title(w, Shown(files[2])));
+            Title(w, Shown(files[2]));
             Hold($"mousemove --window {w} 200 300 mousedown 1", "mouseup 1");
-            Assert.Equal(Shown(files[1]), Title(w, Shown(files[1])));
+            Title(w, Shown(files[1]));
             Run("xdotool", "click 4");
-            Assert.Equal(Shown(files[0]), Title(w, Shown(files[0])));
+            Title(w, Shown(files[0]));
         }
 
         [Fact]
@@ -134,8 +140,8 @@ namespace rallarix.Tests
         {
             string w = Start(Tga("a.tga", 1600, 400, 255, 0, 0));
             Run("xdotool", $"windowsize {w} 400 600");
-            Assert.Equal(Grey, Pixel(w, 300, 240, Grey));
-            Assert.Equal("255,0,0", Pixel(w, 300, 300, "255,0,0"));
+            Pixel(w, 300, 240, Grey);
+            Pixel(w, 300, 300, "255,0,0");
         }
 
         [Fact]
@@ -143,7 +149,7 @@ namespace rallarix.Tests
         {
             string w = Start(Tga("a.tga", 40, 30, 255, 0, 0));
             Hold($"mousemove --window {w} 400 300 mousedown 3", "mouseup 3");
-            Assert.NotEqual("", Find(Box));
+            Find(Box);
         }
 
         [Fact]
@@ -163,10 +169,10 @@ namespace rallarix.Tests
             string w = Start(files[0]);
             Hold("keydown Right", "keyup Right");
             Run("xdotool", $"windowfocus --sync {Find(Box)} key Return");
-            Assert.Equal(Grey, Pixel(w, 400, 300, Grey));
+            Pixel(w, 400, 300, Grey);
             Assert.Equal(Shown(files[0]), Run("xdotool", "getwindowname " + w));
             Hold("keydown Right", "keyup Right");
-            Assert.Equal(Shown(files[2]), Title(w, Shown(files[2])));
+            Title(w, Shown(files[2]));
         }
     }
 }

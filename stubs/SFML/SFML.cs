@@ -13,20 +13,16 @@ namespace SFML
 
 namespace SFML.Window
 {
-    [StructLayout(LayoutKind.Sequential)]
     public struct Vector2f
     {
         public float X, Y;
         public Vector2f(float x, float y) { X = x; Y = y; }
     }
 
-    [StructLayout(LayoutKind.Sequential)]
     public struct Vector2u { public uint X, Y; }
 
-    [StructLayout(LayoutKind.Sequential)]
     public struct Vector2i { public int X, Y; }
 
-    [StructLayout(LayoutKind.Sequential)]
     public struct VideoMode
     {
         public uint Width, Height, BitsPerPixel;
@@ -66,7 +62,6 @@ namespace SFML.Graphics
 {
     using SFML.Window;
 
-    [StructLayout(LayoutKind.Sequential)]
     public struct Color
     {
         public byte R, G, B, A;
