@@ -70,7 +70,7 @@ namespace rallarix.Tests
         string Start(string path)
         {
             string exe = Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net48/rallarix.exe");
-            viewer = Process.Start("mono", path == null ? new[] { exe } : new[] { exe, path });
+            viewer = Process.Start(new ProcessStartInfo("mono", path == null ? new[] { exe } : new[] { exe, path }) { WorkingDirectory = dir });
             return Find(path == null ? Box : Path.GetFileName(path));
         }
 
@@ -111,15 +111,15 @@ namespace rallarix.Tests
         public void StepsToNextAndWraps()
         {
             string[] files = Three();
-            string w = Start(files[0]);
+            string w = Start(Path.GetFileName(files[1]));
             Hold("keydown Right", "keyup Right");
-            Title(w, Shown(files[1]));
-            Hold($"mousemove --window {w} 600 300 mousedown 1", "mouseup 1");
             Title(w, Shown(files[2]));
-            Pixel(w, 400, 300, colours[files[2]]);
+            Hold($"mousemove --window {w} 600 300 mousedown 1", "mouseup 1");
+            Title(w, Shown(files[0]));
+            Pixel(w, 400, 300, colours[files[0]]);
             Pixel(w, 50, 300, Grey);
             Run("xdotool", "click 5");
-            Title(w, Shown(files[0]));
+            Title(w, Shown(files[1]));
         }
 
         [Fact]
