@@ -65,16 +65,16 @@ namespace rallarix
                     System.Windows.Forms.MessageBox.Show("Teltavel TGA viewer\n\nby Sam Rivera\ntgaview.example\n\nLeft/Right arrow = next picture\nLeft-click = next picture (click left side of screen to view previous image)\nESC = exit", "Teltavel TGA viewer");
                 }
 
-                bool imagenext = false;
-                // Clicking exactly on the midpoint sets neither flag. The left half sets
-                // imagenext, which feeds the step-back branch below.
-                if (Mouse.IsButtonPressed(Mouse.Button.Left) && Mouse.GetPosition(app).X < app.Size.X / 2) { imagenext = true; }
-
                 bool imageprev = false;
-                if (Mouse.IsButtonPressed(Mouse.Button.Left) && Mouse.GetPosition(app).X > app.Size.X / 2) { imageprev = true; }
+                // Clicking exactly on the midpoint sets neither flag. The left half sets
+                // imageprev, which feeds the step-back branch below.
+                if (Mouse.IsButtonPressed(Mouse.Button.Left) && Mouse.GetPosition(app).X < app.Size.X / 2) { imageprev = true; }
+
+                bool imagenext = false;
+                if (Mouse.IsButtonPressed(Mouse.Button.Left) && Mouse.GetPosition(app).X > app.Size.X / 2) { imagenext = true; }
 
                 // Checking for input
-                if (Keyboard.IsKeyPressed(Keyboard.Key.Right) || imageprev || mousescroll < 0)
+                if (Keyboard.IsKeyPressed(Keyboard.Key.Right) || imagenext || mousescroll < 0)
                 {
                     // scroll makes a held key or button advance only one image. It is re-armed
                     // only after both arrows and the left button are all released.
@@ -91,7 +91,7 @@ namespace rallarix
                         shape = LoadImage(filelist[currentfile]);
                     }
                 }
-                if (Keyboard.IsKeyPressed(Keyboard.Key.Left) || imagenext || mousescroll > 0)
+                if (Keyboard.IsKeyPressed(Keyboard.Key.Left) || imageprev || mousescroll > 0)
                 {
                     if (scroll == true)
                     {
