@@ -32,12 +32,12 @@ namespace rallarix
             bool scroll = true;
             int currentfile;
             string[] filelist;
-            string[] tmp = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(args[0])), "*.tga");
+            string[] tgafiles = Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(args[0])), "*.tga");
 
             mousescroll = 0;
 
-            currentfile = GetIndex(Path.GetFullPath(args[0]), tmp);
-            filelist = tmp.Length > 0 ? tmp : new[] { args[0] };
+            currentfile = GetIndex(Path.GetFullPath(args[0]), tgafiles);
+            filelist = tgafiles.Length > 0 ? tgafiles : new[] { args[0] };
             Styles style = Styles.Close | Styles.Resize;
             app = new RenderWindow(new VideoMode(DEFAULTWIDTH, DEFAULTHEIGHT, 32), "", style);
             app.SetFramerateLimit(30);
