@@ -179,14 +179,14 @@ namespace rallarix
         /// </summary>
         RectangleShape ResizeImage(RectangleShape shape)
         {
-            float ratio = (float)app.Size.X / (float)shape.Texture.Size.X;
+            float ratio = (float)app.Size.X / shape.Texture.Size.X;
             float centery;
-            if ((float)shape.Texture.Size.Y * ratio <= (float)app.Size.Y)
+            if (shape.Texture.Size.Y * ratio <= app.Size.Y)
             {
                 // Width is bigger, so we will match window width...
                 // ...and center it on the y-axis
-                shape.Size = new Vector2f((float)shape.Texture.Size.X * ratio, (float)shape.Texture.Size.Y * ratio);
-                centery = (float)app.Size.Y - shape.Size.Y;
+                shape.Size = new Vector2f(shape.Texture.Size.X * ratio, shape.Texture.Size.Y * ratio);
+                centery = app.Size.Y - shape.Size.Y;
                 shape.Position = new Vector2f(0, centery / 2);
 
                 return shape;
@@ -195,10 +195,10 @@ namespace rallarix
             {
                 // Height is bigger, so we will match window height...
                 // ...and center it on the x-axis
-                ratio = (float)app.Size.Y / (float)shape.Texture.Size.Y;
-                shape.Size = new Vector2f((float)shape.Texture.Size.X * ratio, (float)shape.Texture.Size.Y * ratio);
+                ratio = (float)app.Size.Y / shape.Texture.Size.Y;
+                shape.Size = new Vector2f(shape.Texture.Size.X * ratio, shape.Texture.Size.Y * ratio);
 
-                float centerx = (float)app.Size.X - shape.Size.X;
+                float centerx = app.Size.X - shape.Size.X;
                 shape.Position = new Vector2f(centerx / 2, 0);
 
                 return shape;
