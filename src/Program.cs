@@ -16,9 +16,7 @@ namespace rallarix
 
         static void Main(string[] args)
         {
-            Program p = new Program();
-
-            p.Go(args);
+            new Program().Go(args);
         }
 
         public void Go(string[] args)
